@@ -63,9 +63,16 @@ namespace KSlJurexWCF
         {
             DataTable tabla = new DataTable(nombre);
             using (SqliteDataReader dr = cmd.ExecuteReader())
-                tabla.Load(dr);
-            while (cuantos >= 0 && tabla.Rows.Count > cuantos)
-                tabla.Rows.RemoveAt(cuantos);
+            {
+                for (int i = 0; i < dr.FieldCount; i++)
+                    tabla.Columns.Add(dr.GetName(i), dr.GetFieldType(i));
+                while ((cuantos < 0 || tabla.Rows.Count < cuantos) && dr.Read())
+                {
+                    object[] fila = new object[dr.FieldCount];
+                    dr.GetValues(fila);
+                    tabla.Rows.Add(fila);
+                }
+            }
             return tabla;
         }
 
