@@ -3,6 +3,7 @@ using System.Data;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using KSlJurexWCF;
@@ -195,7 +196,38 @@ namespace KSlJurexBD.Tests
         public void InicializaServer_IngresaDeNuevoTrasReiniciar()
         {
             Reiniciar();
-            Assert.Equal(new object[] { 1L }, Assert.Single(Sql("select 1")));
+            int recs;
+            object parametros = DBNull.Value;
+            jurex.AS_GetRecords("PROGRAMAS", -1, out recs, 0, "select 1", ref parametros, ref owner);
+            Assert.Equal(1, recs);
+        }
+
+        // Metodo que acorta el tiempo de espera del canal
+        private void Corto()
+        {
+            object com = typeof(KSlJurex).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(jurex);
+            ((IContextChannel)com).OperationTimeout = TimeSpan.FromMilliseconds(200);
+        }
+
+        [Fact]
+        public void TiempoAgotado_NoRepiteLaEscritura()
+        {
+            Sql("create table N (X integer)");
+            Sql("insert into N with recursive c(x) as (select 1 union all select x + 1 from c where x < 400) select x from c");
+            Sql("create trigger LENTO after insert on PROGRAMAS begin select count(*) from N a, N b, N c; end");
+            Corto();
+            object datos;
+            string error;
+            COMException ex = Assert.Throws<COMException>(() => jurex.EjecutarSQL(new object[] { "insert into PROGRAMAS (COD_PROG) values ('L')" }, out datos, out error));
+            Assert.Contains("El tiempo de inactividad ha sido superado", ex.Message);
+
+            DataTable delta = Leer(jurex.AS_GetParams("PROGRAMAS", ref owner));
+            delta.Rows.Add("M");
+            MemoryStream ms = new MemoryStream();
+            delta.WriteXml(ms, XmlWriteMode.WriteSchema);
+            Corto();
+            int errores;
+            Assert.Throws<COMException>(() => jurex.AS_ApplyUpdates("PROGRAMAS", ms.ToArray(), 0, out errores, ref owner));
         }
 
         [Fact]

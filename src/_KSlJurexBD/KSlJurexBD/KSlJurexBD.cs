@@ -54,14 +54,10 @@ namespace KSlJurexBD
                 else
                     return result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException Ex)
             {
                 InicializaServer();
-                Object result = (Object)com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null)
-                    return DBNull.Value;
-                else
-                    return result;
+                throw new COMException(Ex.GetType().FullName + Message);
             }
             catch (Exception Ex)
             {
@@ -508,17 +504,10 @@ namespace KSlJurexBD
 
                 return r_result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException Ex)
             {
                 InicializaServer();
-                object[] param = (object[])pDataIN;
-                object[] r_Param;
-
-                int r_result = com.EjecutarSQL(param, out r_Param, out pStError);
-
-                pDataOUT = r_Param;
-
-                return r_result;
+                throw new COMException(Ex.GetType().FullName + "  " + Message);
             }
             catch (Exception Ex)
             {              
