@@ -35,7 +35,7 @@ namespace KSlJurexBD
         {
             try
             {
-                Object result = (Object)com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (result == null)
                     return DBNull.Value;
                 else
@@ -48,7 +48,7 @@ namespace KSlJurexBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                Object result = (Object)com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (result == null)
                     return DBNull.Value;
                 else
@@ -74,7 +74,7 @@ namespace KSlJurexBD
                 Params = "";
 
             object[] GetRecordsParams;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 GetRecordsParams = (object[])Params;
             else
             {
@@ -85,7 +85,7 @@ namespace KSlJurexBD
             object result;
             try
             {
-                result = (object)com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref GetRecordsParams, ref OwnerData);
+                result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref GetRecordsParams, ref OwnerData);
                 Params = "";
                 return result;
             }
@@ -96,14 +96,14 @@ namespace KSlJurexBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                result = (object)com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref GetRecordsParams, ref OwnerData);
+                result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref GetRecordsParams, ref OwnerData);
                 Params = "";
                 return result;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                result = (object)com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref GetRecordsParams, ref OwnerData);
+                result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref GetRecordsParams, ref OwnerData);
                 Params = "";
                 return result;
             }
@@ -127,7 +127,7 @@ namespace KSlJurexBD
 
             try
             {
-                return (object)com.AS_DataRequest(ProviderName, DataRequestData);
+                return com.AS_DataRequest(ProviderName, DataRequestData);
             }
             catch (FaultException Ex)
             {
@@ -136,7 +136,7 @@ namespace KSlJurexBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                return (object)com.AS_DataRequest(ProviderName, DataRequestData);
+                return com.AS_DataRequest(ProviderName, DataRequestData);
             }
             catch (TimeoutException Ex)
             {
@@ -153,7 +153,7 @@ namespace KSlJurexBD
         {
             try
             {
-                return (object)com.AS_GetProviderNames();
+                return com.AS_GetProviderNames();
             }
             catch (FaultException Ex)
             {
@@ -162,7 +162,7 @@ namespace KSlJurexBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                return (object)com.AS_GetProviderNames();
+                return com.AS_GetProviderNames();
             }
             catch (TimeoutException Ex)
             {
@@ -179,7 +179,7 @@ namespace KSlJurexBD
         {
             try
             {
-                return (object)com.AS_GetParams(ProviderName, ref OwnerData);
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException Ex)
             {
@@ -188,7 +188,7 @@ namespace KSlJurexBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                return (object)com.AS_GetParams(ProviderName, ref OwnerData);
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException Ex)
             {
@@ -205,7 +205,7 @@ namespace KSlJurexBD
         {
             try
             {
-                return (object)com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException Ex)
             {
@@ -214,7 +214,7 @@ namespace KSlJurexBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                return (object)com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException Ex)
             {
@@ -428,8 +428,7 @@ namespace KSlJurexBD
             {
                 object[] pArrParam = (object[])pDataIN;
                                
-                int result = com.GenerarRMT(pArrParam);            
-                return result;
+                return com.GenerarRMT(pArrParam);
             }
             catch (FaultException Ex)
             {                
