@@ -13,7 +13,7 @@ namespace KSlJurexBD
         /// <summary>
         /// Asigna el servidor de aplicaciones y crea el canal de comunicacion
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
 
         /// <summary>
         /// Metodo para conexion del servidor wcf

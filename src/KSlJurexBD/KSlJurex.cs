@@ -18,12 +18,12 @@ namespace KSlJurexBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_puerto;
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             int r = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
 
             if (r == 1)
@@ -256,11 +256,11 @@ namespace KSlJurexBD
 
         #region IKSlJurex Members
         // Metodo Asignar Server
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
-            com = new ServiceWrapper<ServiceReference.IKSlJurexWCF>(valueA, valueB).Channel;
+            this.g_servidor = servidor;
+            this.g_puerto = puerto;
+            com = new ServiceWrapper<ServiceReference.IKSlJurexWCF>(servidor, puerto).Channel;
         }
 
         //Metodo de login del programa
