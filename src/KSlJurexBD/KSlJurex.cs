@@ -396,12 +396,12 @@ namespace KSlJurexBD
         {
             try
             {
-                object[] SParam = (object[])pArrPrograma;
+                object[] sParam = (object[])pArrPrograma;
 
-                object[] rPAram;
-                com.BuscarPathProgramaArreglo(SParam, pStParams, pStTipUsua, pStCodUsua, out rPAram);
+                object[] rParam;
+                com.BuscarPathProgramaArreglo(sParam, pStParams, pStTipUsua, pStCodUsua, out rParam);
                 
-                pDataOUT = rPAram;              
+                pDataOUT = rParam;              
             }
             catch (FaultException Ex)
             {               
@@ -453,8 +453,8 @@ namespace KSlJurexBD
         {
             try
             {
-                object[] pArrp = (object[])pDataIN;
-                com.AsignaEmpresa(pArrp);                
+                object[] pArrParam = (object[])pDataIN;
+                com.AsignaEmpresa(pArrParam);                
             }            
             catch (FaultException Ex)
             {                
