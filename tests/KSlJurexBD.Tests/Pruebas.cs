@@ -66,6 +66,17 @@ namespace KSlJurexBD.Tests
             return tabla;
         }
 
+        // Metodo que arma el paquete de cambios de PROGRAMAS con las filas dadas
+        private byte[] Delta(params object[][] filas)
+        {
+            DataTable delta = Leer(jurex.AS_GetParams("PROGRAMAS", ref owner));
+            foreach (object[] fila in filas)
+                delta.Rows.Add(fila);
+            MemoryStream ms = new MemoryStream();
+            delta.WriteXml(ms, XmlWriteMode.WriteSchema);
+            return ms.ToArray();
+        }
+
         [Fact]
         public void ProgramLogin_UsuarioVacioDevuelveError()
         {
@@ -168,13 +179,9 @@ namespace KSlJurexBD.Tests
         [Fact]
         public void Proveedores_Escriben()
         {
-            DataTable delta = Leer(jurex.AS_GetParams("PROGRAMAS", ref owner));
-            delta.Rows.Add("X1", "Uno");
-            delta.Rows.Add("X2", "Dos");
-            MemoryStream ms = new MemoryStream();
-            delta.WriteXml(ms, XmlWriteMode.WriteSchema);
+            byte[] delta = Delta(new object[] { "X1", "Uno" }, new object[] { "X2", "Dos" });
             int errores;
-            Assert.Equal(DBNull.Value, jurex.AS_ApplyUpdates("PROGRAMAS", ms.ToArray(), 0, out errores, ref owner));
+            Assert.Equal(DBNull.Value, jurex.AS_ApplyUpdates("PROGRAMAS", delta, 0, out errores, ref owner));
             Assert.Equal(0, errores);
 
             object parametros = null;
@@ -221,13 +228,10 @@ namespace KSlJurexBD.Tests
             COMException ex = Assert.Throws<COMException>(() => jurex.EjecutarSQL(new object[] { "insert into PROGRAMAS (COD_PROG) values ('L')" }, out datos, out error));
             Assert.Contains("El tiempo de inactividad ha sido superado", ex.Message);
 
-            DataTable delta = Leer(jurex.AS_GetParams("PROGRAMAS", ref owner));
-            delta.Rows.Add("M");
-            MemoryStream ms = new MemoryStream();
-            delta.WriteXml(ms, XmlWriteMode.WriteSchema);
+            byte[] delta = Delta(new object[] { "M" });
             Corto();
             int errores;
-            Assert.Throws<COMException>(() => jurex.AS_ApplyUpdates("PROGRAMAS", ms.ToArray(), 0, out errores, ref owner));
+            Assert.Throws<COMException>(() => jurex.AS_ApplyUpdates("PROGRAMAS", delta, 0, out errores, ref owner));
         }
 
         [Fact]
